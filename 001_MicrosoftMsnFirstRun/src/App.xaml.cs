@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
-using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Net;
 using System.Xml;
@@ -225,7 +222,7 @@ namespace Microsoft.Msn.FirstRun
                 // rethrown to the host.
                 if ( !initialLoad )
                 {
-                    PlatformApplicationBase.ShowCatUi( );
+                    PlatformApplicationBase.ShowCatUi( ex );
                 }
 
                 throw;
@@ -272,7 +269,7 @@ namespace Microsoft.Msn.FirstRun
 
                 if (!initialLoad)
                 {
-                    PlatformApplicationBase.ShowCatUi();
+                    PlatformApplicationBase.ShowCatUi(ex);
                 }
 
                 throw;

@@ -1,5 +1,4 @@
 using System.Windows.Browser;
-using System.Runtime.InteropServices.Automation;
 
 namespace PlatformExtension
 {

@@ -145,9 +145,8 @@ namespace PlatformExtension
         public static List<string> AppResourceKeys(string xamlFile)
         {
             List<string> resourceKeyList = new List<string>();
-            // The relative Uri is turned straight back into a string, so the path is resolved by
-            // XElement.Load itself.
-            XElement xmlData = XElement.Load((new Uri(xamlFile, UriKind.Relative)).ToString());
+            // The page is read from the component's package through the runtime's resource lookup.
+            XElement xmlData = XElement.Load(Application.GetResourceStream(new Uri(xamlFile, UriKind.Relative)).Stream);
 
             if (xmlData != null)
             {

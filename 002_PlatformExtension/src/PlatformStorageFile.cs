@@ -178,7 +178,7 @@ namespace PlatformExtension
 
         private void OnOpenReadOnlyStreamCallback(object sender, System.Net.OpenReadCompletedEventArgs e)
         {
-            if (e != null)
+            if (e != null && e.Error == null)
             {
                 readStream = e.Result;
             }

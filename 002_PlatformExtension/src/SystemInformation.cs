@@ -1,0 +1,143 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Browser;
+using System.Xml.Linq;
+
+namespace PlatformExtension
+{
+    /// <summary>
+    /// The system values of the toolbar installation, read from SystemInformation.xml in platform
+    /// storage, and the values an application keeps for itself (app-isolated), in a file of the
+    /// same name in its own storage. Both files hold named values:
+    /// &lt;SystemInformation&gt;&lt;Value Name="Brand"&gt;...&lt;/Value&gt;...&lt;/SystemInformation&gt;
+    /// </summary>
+    public class SystemInformation : IDisposable
+    {
+        private const string FileName = "SystemInformation.xml";
+        private const string RootElement = "SystemInformation";
+        private const string ValueElement = "Value";
+        private const string NameAttribute = "Name";
+
+        private PlatformStorageFile systemStorage;
+        private PlatformStorageFile isolatedStorage;
+        private ScriptObject customBridge;
+        private XElement systemValues;
+
+        /// <summary>
+        /// System values from the root of platform storage; app-isolated values in the storage of
+        /// the component.
+        /// </summary>
+        public SystemInformation(Guid componentId)
+        {
+            systemStorage = new PlatformStorageFile(PlatformApplicationBase.Platform);
+            isolatedStorage = new PlatformStorageFile(componentId);
+        }
+
+        /// <summary>
+        /// System values and app-isolated values both in the folder RootPath of platform storage.
+        /// </summary>
+        public SystemInformation(ScriptObject platform, ScriptObject customBridge)
+        {
+            systemStorage = new PlatformStorageFile(platform);
+            isolatedStorage = systemStorage;
+            this.customBridge = customBridge;
+        }
+
+        public string Brand
+        {
+            get { return Read("Brand"); }
+        }
+
+        public string Locale
+        {
+            get { return Read("Locale"); }
+        }
+
+        public string PlatformVersion
+        {
+            get { return Read("PlatformVersion"); }
+        }
+
+        public string Distributor
+        {
+            get { return Read("Distributor"); }
+        }
+
+        /// <summary>
+        /// The folder of platform storage that holds SystemInformation.xml.
+        /// </summary>
+        internal string RootPath
+        {
+            get { return systemStorage.RootPath; }
+            set { systemStorage.RootPath = value; }
+        }
+
+        /// <summary>
+        /// A system value, or null when SystemInformation.xml or the value is missing.
+        /// </summary>
+        public string Read(string name)
+        {
+            if (systemValues == null)
+            {
+                systemValues = Load(systemStorage);
+            }
+
+            return Find(systemValues, name);
+        }
+
+        /// <summary>
+        /// A value the application wrote earlier, or null.
+        /// </summary>
+        public string ReadAppIsolated(string name)
+        {
+            return Find(Load(isolatedStorage), name);
+        }
+
+        /// <summary>
+        /// Keeps a value for the application, replacing the one of the same name.
+        /// </summary>
+        public void WriteAppIsolated(string name, string value)
+        {
+            XElement values = Load(isolatedStorage);
+            XElement entry = values.Elements(ValueElement).FirstOrDefault(e => (string)e.Attribute(NameAttribute) == name);
+            if (entry == null)
+            {
+                entry = new XElement(ValueElement, new XAttribute(NameAttribute, name));
+                values.Add(entry);
+            }
+
+            entry.Value = value;
+            isolatedStorage.CreateDirectory(string.Empty);
+            using (Stream stream = isolatedStorage.OpenFile(FileName, FileMode.Create, FileAccess.Write))
+            {
+                values.Save(stream);
+            }
+        }
+
+        public void Dispose()
+        {
+            systemStorage.Dispose();
+            isolatedStorage.Dispose();
+            customBridge = null;
+        }
+
+        private static XElement Load(PlatformStorageFile storage)
+        {
+            if (!storage.FileExists(FileName))
+            {
+                return new XElement(RootElement);
+            }
+
+            using (Stream stream = storage.OpenFile(FileName, FileMode.Open, FileAccess.Read))
+            {
+                return XElement.Load(stream);
+            }
+        }
+
+        private static string Find(XElement values, string name)
+        {
+            return values.Elements(ValueElement).Where(e => (string)e.Attribute(NameAttribute) == name).Select(e => e.Value).FirstOrDefault();
+        }
+    }
+}
