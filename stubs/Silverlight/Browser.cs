@@ -29,13 +29,13 @@ namespace System.Windows.Browser
 
         private ScriptObject(object managedObject)
         {
-            ManagedObject = managedObject;
+            Wrapped = managedObject;
         }
 
         /// <summary>
         /// The managed object that this script object stands for, or null for a script object of the host.
         /// </summary>
-        public object ManagedObject { get; private set; }
+        internal object Wrapped { get; private set; }
 
         /// <summary>
         /// Host side: the script object through which script reaches a managed object.
@@ -48,7 +48,7 @@ namespace System.Windows.Browser
         public virtual object Invoke(string name, params object[] args)
         {
             args = args ?? new object[0];
-            object target = ManagedObject ?? this;
+            object target = Wrapped ?? this;
             foreach (MethodInfo method in target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
                 .Where(m => m.Name == name && m.GetParameters().Length == args.Length && Reachable(m)))
             {
@@ -71,7 +71,7 @@ namespace System.Windows.Browser
 
         public virtual object GetProperty(string name)
         {
-            return FindProperty(name).GetValue(ManagedObject ?? this);
+            return FindProperty(name).GetValue(Wrapped ?? this);
         }
 
         public virtual void SetProperty(string name, object value)
@@ -83,12 +83,12 @@ namespace System.Windows.Browser
                 throw new ArgumentException("Cannot set " + name + " to " + value);
             }
 
-            property.SetValue(ManagedObject ?? this, converted[0]);
+            property.SetValue(Wrapped ?? this, converted[0]);
         }
 
         private PropertyInfo FindProperty(string name)
         {
-            PropertyInfo property = (ManagedObject ?? this).GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
+            PropertyInfo property = (Wrapped ?? this).GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
             if (property == null || !Reachable(property))
             {
                 throw new InvalidOperationException("The script object has no property " + name);
@@ -99,7 +99,7 @@ namespace System.Windows.Browser
 
         private bool Reachable(MemberInfo member)
         {
-            return ManagedObject == null || member.IsDefined(typeof(ScriptableMemberAttribute), true) ||
+            return Wrapped == null || member.IsDefined(typeof(ScriptableMemberAttribute), true) ||
                 member.DeclaringType.IsDefined(typeof(ScriptableTypeAttribute), true);
         }
 
