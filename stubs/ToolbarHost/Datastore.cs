@@ -143,7 +143,7 @@ namespace ToolbarHost
 
         private string Full(string path)
         {
-            return Path.Combine(root, path.Replace('\\', '/'));
+            return Path.Combine(root, path.Replace('\\', '/').TrimStart('/'));
         }
     }
 
