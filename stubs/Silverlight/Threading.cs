@@ -43,8 +43,8 @@ namespace System.Windows.Threading
         }
 
         /// <summary>
-        /// Host side: true when no work is queued, no asynchronous operation that will post back is outstanding
-        /// and no storyboard runs. Timers do not count.
+        /// Host side: true when no work is queued or due, no asynchronous operation that will post back is
+        /// outstanding and no storyboard runs. Timers that are not yet due do not count.
         /// </summary>
         public bool IsIdle
         {
@@ -52,7 +52,7 @@ namespace System.Windows.Threading
             {
                 lock (gate)
                 {
-                    return queue.Count == 0 && operations == 0 && !scheduled.Any(s => s.KeepsBusy);
+                    return queue.Count == 0 && operations == 0 && !scheduled.Any(s => s.KeepsBusy || s.Due <= Now);
                 }
             }
         }
