@@ -8,13 +8,14 @@ namespace PlatformExtension
 {
     /// <summary>
     /// The system values of the toolbar installation, read from SystemInformation.xml in platform
-    /// storage, and the values an application keeps for itself (app-isolated), in a file of the
-    /// same name in its own storage. Both files hold named values:
+    /// storage, and the values an application keeps for itself (app-isolated), in AppIsolated.xml
+    /// in its own storage. Both files hold named values:
     /// &lt;SystemInformation&gt;&lt;Value Name="Brand"&gt;...&lt;/Value&gt;...&lt;/SystemInformation&gt;
     /// </summary>
     public class SystemInformation : IDisposable
     {
-        private const string FileName = "SystemInformation.xml";
+        private const string SystemFileName = "SystemInformation.xml";
+        private const string AppIsolatedFileName = "AppIsolated.xml";
         private const string RootElement = "SystemInformation";
         private const string ValueElement = "Value";
         private const string NameAttribute = "Name";
@@ -80,7 +81,7 @@ namespace PlatformExtension
         {
             if (systemValues == null)
             {
-                systemValues = Load(systemStorage);
+                systemValues = Load(systemStorage, SystemFileName);
             }
 
             return Find(systemValues, name);
@@ -91,7 +92,7 @@ namespace PlatformExtension
         /// </summary>
         public string ReadAppIsolated(string name)
         {
-            return Find(Load(isolatedStorage), name);
+            return Find(Load(isolatedStorage, AppIsolatedFileName), name);
         }
 
         /// <summary>
@@ -99,7 +100,7 @@ namespace PlatformExtension
         /// </summary>
         public void WriteAppIsolated(string name, string value)
         {
-            XElement values = Load(isolatedStorage);
+            XElement values = Load(isolatedStorage, AppIsolatedFileName);
             XElement entry = values.Elements(ValueElement).FirstOrDefault(e => (string)e.Attribute(NameAttribute) == name);
             if (entry == null)
             {
@@ -109,7 +110,7 @@ namespace PlatformExtension
 
             entry.Value = value;
             isolatedStorage.CreateDirectory(string.Empty);
-            using (Stream stream = isolatedStorage.OpenFile(FileName, FileMode.Create, FileAccess.Write))
+            using (Stream stream = isolatedStorage.OpenFile(AppIsolatedFileName, FileMode.Create, FileAccess.Write))
             {
                 values.Save(stream);
             }
@@ -122,14 +123,14 @@ namespace PlatformExtension
             customBridge = null;
         }
 
-        private static XElement Load(PlatformStorageFile storage)
+        private static XElement Load(PlatformStorageFile storage, string fileName)
         {
-            if (!storage.FileExists(FileName))
+            if (!storage.FileExists(fileName))
             {
                 return new XElement(RootElement);
             }
 
-            using (Stream stream = storage.OpenFile(FileName, FileMode.Open, FileAccess.Read))
+            using (Stream stream = storage.OpenFile(fileName, FileMode.Open, FileAccess.Read))
             {
                 return XElement.Load(stream);
             }

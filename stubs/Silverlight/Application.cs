@@ -7,7 +7,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Markup;
 using System.Windows.Resources;
@@ -229,11 +228,6 @@ namespace System.Windows
     public class ResourceDictionary
     {
         private readonly Dictionary<object, object> items = new Dictionary<object, object>();
-
-        public int Count
-        {
-            get { return items.Count; }
-        }
 
         /// <summary>
         /// A missing key gives null.

@@ -11,6 +11,11 @@ namespace ToolbarHost
 {
     public sealed class Datastore : ScriptObject
     {
+        /// <summary>
+        /// How long WaitForEvent waits for SetEvent.
+        /// </summary>
+        private static readonly TimeSpan WaitTimeout = TimeSpan.FromSeconds(30);
+
         private readonly string root;
         private readonly AutoResetEvent signal = new AutoResetEvent(false);
 
@@ -19,10 +24,6 @@ namespace ToolbarHost
             this.root = root;
         }
 
-        /// <summary>
-        /// How long WaitForEvent waits for SetEvent.
-        /// </summary>
-        public static TimeSpan WaitTimeout { get; set; } = TimeSpan.FromSeconds(30);
 
         public bool CreateStorage()
         {
