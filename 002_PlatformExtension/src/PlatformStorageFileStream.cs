@@ -12,13 +12,14 @@ namespace PlatformExtension
     public sealed class PlatformStorageFileStream : Stream
     {
         private ScriptObject nativeFile;
-        private PlatformStorageFile storage;
         private FileAccess access;
 
+        /// <param name="nativeFile">The file object from the datastore.</param>
+        /// <param name="storage">The storage the file belongs to.</param>
+        /// <param name="access">What the file was opened for.</param>
         internal PlatformStorageFileStream(ScriptObject nativeFile, PlatformStorageFile storage, FileAccess access)
         {
             this.nativeFile = nativeFile;
-            this.storage = storage;
             this.access = access;
         }
 
@@ -94,7 +95,6 @@ namespace PlatformExtension
             {
                 nativeFile.Invoke("Close");
                 nativeFile = null;
-                storage = null;
             }
 
             base.Dispose(disposing);

@@ -22,7 +22,6 @@ namespace PlatformExtension
 
         private PlatformStorageFile systemStorage;
         private PlatformStorageFile isolatedStorage;
-        private ScriptObject customBridge;
         private XElement systemValues;
 
         /// <summary>
@@ -37,12 +36,12 @@ namespace PlatformExtension
 
         /// <summary>
         /// System values and app-isolated values both in the folder RootPath of platform storage.
+        /// The custom bridge is not needed for either.
         /// </summary>
         public SystemInformation(ScriptObject platform, ScriptObject customBridge)
         {
             systemStorage = new PlatformStorageFile(platform);
             isolatedStorage = systemStorage;
-            this.customBridge = customBridge;
         }
 
         public string Brand
@@ -120,7 +119,6 @@ namespace PlatformExtension
         {
             systemStorage.Dispose();
             isolatedStorage.Dispose();
-            customBridge = null;
         }
 
         private static XElement Load(PlatformStorageFile storage, string fileName)

@@ -130,14 +130,6 @@ namespace System.Windows.Browser
                 {
                     value = Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
                 }
-                else if (type == typeof(string) && value is IConvertible)
-                {
-                    value = Convert.ToString(value, CultureInfo.InvariantCulture);
-                }
-                else if (typeof(ScriptObject).IsAssignableFrom(type) && !(value is ScriptObject))
-                {
-                    value = FromManagedObject(value);
-                }
                 else
                 {
                     return false;

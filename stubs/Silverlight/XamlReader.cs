@@ -98,7 +98,7 @@ namespace System.Windows.Markup
             {
                 dictionary.Add((string)element.Attribute(X + "Key") ?? (string)element.Attribute(X + "Name"), item);
             }
-            else if (current is IList && !(item is IList))
+            else if (current is IList)
             {
                 ((IList)current).Add(item);
             }
