@@ -24,7 +24,6 @@ namespace ToolbarHost
             this.root = root;
         }
 
-
         public bool CreateStorage()
         {
             Directory.CreateDirectory(root);
@@ -33,15 +32,7 @@ namespace ToolbarHost
 
         public bool CreateDirectory(string path)
         {
-            try
-            {
-                Directory.CreateDirectory(Full(path));
-                return true;
-            }
-            catch (IOException)
-            {
-                return false;
-            }
+            return Succeeds(() => Directory.CreateDirectory(Full(path)));
         }
 
         public NativeFile CreateFile(string path)
@@ -66,15 +57,7 @@ namespace ToolbarHost
 
         public bool DeleteDirectory(string path)
         {
-            try
-            {
-                Directory.Delete(Full(path), true);
-                return true;
-            }
-            catch (IOException)
-            {
-                return false;
-            }
+            return Succeeds(() => Directory.Delete(Full(path), true));
         }
 
         /// <summary>
@@ -82,15 +65,7 @@ namespace ToolbarHost
         /// </summary>
         public bool DeleteFile(string path)
         {
-            try
-            {
-                File.Delete(Full(path));
-                return true;
-            }
-            catch (IOException)
-            {
-                return false;
-            }
+            return Succeeds(() => File.Delete(Full(path)));
         }
 
         public bool DirectoryExists(string path)
@@ -140,6 +115,22 @@ namespace ToolbarHost
             int count = Math.Min(found.Length, names.Length - 1);
             Array.Copy(found, names, count);
             names[count] = null;
+        }
+
+        /// <summary>
+        /// Runs a file system change; false when it failed with an I/O error.
+        /// </summary>
+        private static bool Succeeds(Action change)
+        {
+            try
+            {
+                change();
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
         }
 
         private string Full(string path)
