@@ -64,7 +64,8 @@ namespace Tests
                 host.InstallFirstRun("Locale", "en-us");
                 Guid id;
                 PlatformComponentBase component = host.LoadFirstRun(out id);
-                Assert.Equal("Microsoft.Msn.FirstRun.App", component.GetType().FullName);
+                Assert.Equal("App", component.GetType().Name);
+                Assert.Equal("FirstRun", component.GetType().Assembly.GetName().Name);
                 Assert.True(host.App.Resources.Contains("FirstRunTextBrush"));
                 Assert.NotNull(host.App.Resources["FirstRunTextBrush"]);
                 Assert.Same(component.Resources["FirstRunTextBrush"], host.App.Resources["FirstRunTextBrush"]);

@@ -123,7 +123,7 @@ namespace Tests
         [Fact]
         public void PanelShowsDownloadAndConfigureProgressThenTheTipScreen()
         {
-            using (TestHost host = Start("Brand", "msn"))
+            using (TestHost host = Start("Brand", "acme"))
             {
                 PlatformComponentBase firstRun = host.LoadFirstRun(out id);
                 var panel = (PlatformControlWrapper)firstRun.CreateControl(ControlType.SideBar, new Dictionary<string, string>(), id, 7);
