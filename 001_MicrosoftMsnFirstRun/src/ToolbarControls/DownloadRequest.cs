@@ -35,17 +35,18 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
         #region Fields
 
         private Uri uri;
-        private DownloadType downloadType;
         private DownloadResponseProcessingDelegate responseProcessingDelegate;
 
         #endregion Fields
 
         #region Constructors
 
+        /// <param name="uri">What to download.</param>
+        /// <param name="downloadType">Not used: DownloadManager trusts what WebClient trusts.</param>
+        /// <param name="responseProcessingDelegate">Called when the response has arrived or the download has failed.</param>
         public DownloadRequest( Uri uri, DownloadType downloadType, DownloadResponseProcessingDelegate responseProcessingDelegate )
         {
             this.uri = uri;
-            this.downloadType = downloadType;
             this.responseProcessingDelegate = responseProcessingDelegate;
         }
 
