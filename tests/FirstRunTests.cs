@@ -121,6 +121,23 @@ namespace Tests
         }
 
         [Fact]
+        public void DestroyTaskStopsAPendingRetry()
+        {
+            using (TestHost host = Start("DistribXml", DistribList))
+            {
+                PlatformComponentBase firstRun = host.LoadFirstRun(out id);
+                firstRun.CreateTask(id);
+                host.Settle();
+                firstRun.DestroyTask();
+
+                host.Write("Config/distrib.xml", "<Applications><Application Name=\"A\" DistribURL=\"u\" /></Applications>");
+                host.Dispatcher.AdvanceClock(TimeSpan.FromSeconds(60));
+                host.Settle();
+                Assert.Empty(host.App.Reloads);
+            }
+        }
+
+        [Fact]
         public void PanelShowsDownloadAndConfigureProgressThenTheTipScreen()
         {
             using (TestHost host = Start("Brand", "acme"))

@@ -386,6 +386,12 @@ namespace Microsoft.Msn.FirstRun
             firstRunLoadedEvent.Dispose( );
             firstRunLoadedEvent = null;
 
+            if ( distribTimer != null )
+            {
+                distribTimer.Stop( );
+                distribTimer.Tick -= DistribTimer_Tick;
+            }
+
             if ( instanceTimer != null )
             {
                 instanceTimer.Stop( );
@@ -410,6 +416,18 @@ namespace Microsoft.Msn.FirstRun
             {
                 systemInfo.Dispose( );
                 systemInfo = null;
+            }
+
+            if ( distribTimer != null )
+            {
+                distribTimer.Stop( );
+                distribTimer.Tick -= DistribTimer_Tick;
+            }
+
+            if ( instanceTimer != null )
+            {
+                instanceTimer.Stop( );
+                instanceTimer.Tick -= InstanceTimer_Tick;
             }
         }
 
