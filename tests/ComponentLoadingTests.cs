@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Threading;
+using System.Threading.Tasks;
 using PlatformExtension;
 using Xunit;
 
@@ -11,7 +12,7 @@ namespace Tests
     public class ComponentLoadingTests
     {
         [Fact]
-        public void GetClientInfoReadsManifestOfPlatformStorageAndWaitsForLockedFile()
+        public void GetClientInfoReadsManifestOfPlatformStorageWaitsForLockedFileAndGivesUpOnMissingOne()
         {
             using (var host = new TestHost())
             {
@@ -31,6 +32,10 @@ namespace Tests
                 Assert.Equal("Mail.xap", clients["Mail"].XAP);
                 Assert.Equal(3, clients["Mail"].Quota);
                 Assert.Equal(new Version(1, 0, 0, 0), clients["News"].Version);
+
+                File.Delete(Path.Combine(host.Storage, "AppManager", "CM.xml"));
+                Task<Dictionary<string, ClientData>> missing = Task.Run(() => TestPlatformApplication.ClientInfo());
+                Assert.IsType<FileNotFoundException>(Assert.Throws<AggregateException>(() => missing.Wait(TimeSpan.FromSeconds(10))).InnerException);
             }
         }
 

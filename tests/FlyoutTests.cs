@@ -91,7 +91,9 @@ namespace Tests
 
                 window.RenderState = 1;
                 Assert.Equal(FlyoutState.Rendering, flyout.CurrentState);
-                Thread.Sleep(5100);
+                Thread.Sleep(3000);
+                Assert.Equal(FlyoutState.Rendering, flyout.CurrentState);
+                Thread.Sleep(2100);
                 Assert.Equal(FlyoutState.Rendered, flyout.CurrentState);
             }
         }

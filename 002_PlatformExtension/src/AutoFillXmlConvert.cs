@@ -36,9 +36,8 @@ namespace PlatformExtension
 
                         entries.Add(sb.ToString());
                     }
-                    // Only an explicit end tag stops the scan, so a self-closing entry never stops
-                    // it, but the first entry with a closing tag does.
-                    if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "AutoFillDictEntry")
+                    // The end tag of the document element stops the scan, after every entry in it.
+                    if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == 0)
                     {
                         break;
                     }

@@ -46,9 +46,11 @@ namespace PlatformExtension
             // from a thread the dispatcher is waiting on would therefore deadlock.
             if(!dispatcher.CheckAccess())
             {
-                AutoResetEvent waitEvent = new AutoResetEvent(false);
-                dispatcher.BeginInvoke(new TracingDelegate(InvokeTrace), waitEvent, traceMessage);
-                waitEvent.WaitOne();
+                using (AutoResetEvent waitEvent = new AutoResetEvent(false))
+                {
+                    dispatcher.BeginInvoke(new TracingDelegate(InvokeTrace), waitEvent, traceMessage);
+                    waitEvent.WaitOne();
+                }
             }
             else
             {

@@ -408,21 +408,19 @@ namespace PlatformExtension
 
         /// <summary>
         /// Returns true only when more than 5000 ms have passed since the first observation of
-        /// state 1. The timestamp is refreshed only while inside the window, so each call within 5
-        /// s moves the start forward.
+        /// state 1. The timestamp is recorded only on that first observation, so polling does not
+        /// move the start forward.
         /// </summary>
         private bool OverrideState()
         {
             bool result = false;
 
-            // The first call, or any call within 5 s of the last one, records now and reports not
-            // yet overridden.
-            if (prevRenderingStateTime == DateTime.MinValue ||
-                System.DateTime.Now.Subtract(prevRenderingStateTime).TotalMilliseconds <= 5000)
+            // The first call records now and reports not yet overridden.
+            if (prevRenderingStateTime == DateTime.MinValue)
             {
                 prevRenderingStateTime = System.DateTime.Now;
             }
-            else
+            else if (System.DateTime.Now.Subtract(prevRenderingStateTime).TotalMilliseconds > 5000)
             {
                 result = true;
             }

@@ -20,6 +20,12 @@ namespace PlatformExtension
     {
         protected const string ClientManifestPath = @"AppManager\CM.xml";
 
+        /// <summary>
+        /// GetClientInfo tries to open the client manifest this many times, 5 to 15 ms apart
+        /// (about two seconds), before the last IOException reaches its caller.
+        /// </summary>
+        private const int ClientManifestOpenAttempts = 200;
+
         private const string GetPlatformBridge = "GetPlatformBridge";
         private static PlatformApplicationBase current;
         private System.Windows.Threading.Dispatcher dispatcher;
@@ -373,7 +379,8 @@ namespace PlatformExtension
             {
                 // We need to take care of the IOException. Since we're only
                 // reading from the file, we want to just wait a little while and
-                // try to open the file again.
+                // try to open the file again, but not forever.
+                int attempts = 0;
                 while (true)
                 {
                     try
@@ -390,6 +397,11 @@ namespace PlatformExtension
                     }
                     catch (IOException)
                     {
+                        if (++attempts == ClientManifestOpenAttempts)
+                        {
+                            throw;
+                        }
+
                         System.Threading.Thread.Sleep(new Random().Next(5, 15));
                     }
                 }

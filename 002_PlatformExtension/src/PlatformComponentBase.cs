@@ -124,9 +124,13 @@ namespace PlatformExtension
                         // Pull the type from the deployment node
                         XAttribute entryPoint = deploymentNode.Attribute("EntryPointType");
 
-                        // A null result means the entry point type does not derive from
-                        // PlatformComponentBase; the "as" cast then hands null to MergeResources.
+                        // A null result means the entry point type is missing or does not derive
+                        // from PlatformComponentBase, which is turned into a load exception.
                         app = appAssembly.CreateInstance(entryPoint.Value) as PlatformComponentBase;
+                        if (app == null)
+                        {
+                            throw new PlatformComponentLoadException("Failed to load component - " + entryPoint.Value + " is not a PlatformComponentBase");
+                        }
 
                         // merge resources
                         PlatformComponentBase.MergeResources(app);

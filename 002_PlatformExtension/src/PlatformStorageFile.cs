@@ -178,7 +178,7 @@ namespace PlatformExtension
 
         private void OnOpenReadOnlyStreamCallback(object sender, System.Net.OpenReadCompletedEventArgs e)
         {
-            if (e != null && e.Error == null)
+            if (e != null && e.Error == null && !e.Cancelled)
             {
                 readStream = e.Result;
             }
@@ -410,7 +410,7 @@ namespace PlatformExtension
             datastoreManager.Invoke(GetDirNames, rootPath + ".", names);
 
             int aux = 0;
-            for (; names[aux] != null; aux++) ;
+            for (; aux < names.Length && names[aux] != null; aux++) ;
 
             string[] result = new string[aux];
             for (int i = 0; i < aux; i++)
@@ -438,7 +438,7 @@ namespace PlatformExtension
             datastoreManager.Invoke(GetDirNames, CombineWithRoot(pattern), names);
 
             int aux = 0;
-            for (; names[aux] != null; aux++) ;
+            for (; aux < names.Length && names[aux] != null; aux++) ;
 
             string[] result = new string[aux];
             for (int i = 0; i < aux; i++)
@@ -459,7 +459,7 @@ namespace PlatformExtension
             datastoreManager.Invoke(GetFilNames, rootPath + "*", names);
 
             int aux = 0;
-            for (; names[aux] != null; aux++) ;
+            for (; aux < names.Length && names[aux] != null; aux++) ;
 
             string[] result = new string[aux];
             for (int i = 0; i < aux; i++)
@@ -487,7 +487,7 @@ namespace PlatformExtension
             datastoreManager.Invoke(GetFilNames, CombineWithRoot(pattern), names);
 
             int aux = 0;
-            for (; names[aux] != null; aux++) ;
+            for (; aux < names.Length && names[aux] != null; aux++) ;
 
             string[] result = new string[aux];
             for (int i = 0; i < aux; i++)
