@@ -548,23 +548,23 @@ namespace PlatformExtension
             {
                 case ControlType.Flyout:
                     {
-                        return "F";
+                        return ClientData.Flyout;
                     }
                 case ControlType.Jewel:
                     {
-                        return "J";
+                        return ClientData.Jewel;
                     }
                 case ControlType.Panel:
                     {
-                        return "P";
+                        return ClientData.Pane;
                     }
                 case ControlType.Task:
                     {
-                        return "T";
+                        return ClientData.Task;
                     }
                 case ControlType.Search:
                     {
-                        return "S";
+                        return ClientData.Search;
                     }
                 case ControlType.SignIn:
                     {
@@ -576,7 +576,7 @@ namespace PlatformExtension
                     }
                 case ControlType.Options:
                     {
-                        return "O";
+                        return ClientData.Options;
                     }
                 case ControlType.Security:
                     {
@@ -584,7 +584,7 @@ namespace PlatformExtension
                     }
                 case ControlType.Dummy:
                     {
-                        return "D";
+                        return ClientData.Dummy;
                     }
                 default:
                     {

@@ -53,7 +53,7 @@ namespace PlatformExtension
 
         private const string BackSlash = @"\"; 
 
-        private const long DefaultStorageQuota = 50 * 1024 * 1024; // Default quota of 50 MB
+        private const long DefaultStorageQuota = 50 * SizeOfMBInBytes; // Default quota of 50 MB
 
         private const long SizeOfMBInBytes = 1024 * 1024;
         #endregion

@@ -915,8 +915,8 @@ namespace PlatformExtension
                     secCenterRemoteObj = new ManagedRemoteObject();
                     secCenterRemoteObj.Register(this, "SECURITYCENTER_EVENTS_NODE", "SECURITYCENTER_EVENTS");
 
-                    PlatformApplicationBase.NativeHost.EventRegistrar.Notify_Subscribe(secCenterRemoteObj, "OnPopupChange", "SECURITYCENTER_EVENTS_NODE", "SECURITYCENTER_EVENTS", 9003);
-                    PlatformApplicationBase.NativeHost.EventRegistrar.Notify_Subscribe(secCenterRemoteObj, "OnPhishingChange", "SECURITYCENTER_EVENTS_NODE", "SECURITYCENTER_EVENTS", 9004);
+                    PlatformApplicationBase.NativeHost.EventRegistrar.Notify_Subscribe(secCenterRemoteObj, "OnPopupChange", "SECURITYCENTER_EVENTS_NODE", "SECURITYCENTER_EVENTS", PlatformEvents.DISPID_SECCENTER_IE_POPUPCHANGE);
+                    PlatformApplicationBase.NativeHost.EventRegistrar.Notify_Subscribe(secCenterRemoteObj, "OnPhishingChange", "SECURITYCENTER_EVENTS_NODE", "SECURITYCENTER_EVENTS", PlatformEvents.DISPID_SECCENTER_IE_PHISHINGCHANGE);
                     RaisePhishSiteStatus();
                     break;
                 case WebBrowserType.Firefox:
@@ -963,16 +963,16 @@ namespace PlatformExtension
             // event delivery.
             try
             {
-                Subscribe("OnDocumentComplete", 1000);
-                Subscribe("OnBeforeNavigate", 1010);
+                Subscribe("OnDocumentComplete", PlatformEvents.OnDocumentComplete);
+                Subscribe("OnBeforeNavigate", PlatformEvents.OnBeforeNavigate);
                 Subscribe("OnPropertyChange", PlatformEvents.OnPropertyChange);
-                Subscribe("OnMovedSized", 7000);
-                Subscribe("OnMovingSizing", 7001);
-                Subscribe("OnToolbarHidden", 7003);
-                Subscribe("OnToolbarVisible", 7004);
-                Subscribe("OnTheaterMode", 7006);
-                Subscribe("OnClose", 7002);
-                Subscribe("OnCatastrophicUIVisible", 7005);
+                Subscribe("OnMovedSized", PlatformEvents.DISPID_TLH_MOVEDSIZED);
+                Subscribe("OnMovingSizing", PlatformEvents.DISPID_TLH_MOVINGSIZING);
+                Subscribe("OnToolbarHidden", PlatformEvents.ToolbarHidden);
+                Subscribe("OnToolbarVisible", PlatformEvents.ToolbarVisible);
+                Subscribe("OnTheaterMode", PlatformEvents.TheaterMode);
+                Subscribe("OnClose", PlatformEvents.DISPID_TAB_CLOSED);
+                Subscribe("OnCatastrophicUIVisible", PlatformEvents.CatastrophicUIVisible);
                 Subscribe("OnPropertyChangeEx", PlatformEvents.OnPropertyChangeEx);
                 Subscribe("OnFormsDetected", PlatformEvents.OnFormsDetected);
                 Subscribe("OnFormDataPost", PlatformEvents.OnFormDataPost);
@@ -982,13 +982,13 @@ namespace PlatformExtension
                 // browser gets no security events at all.
                 if (GetBrowserType() == WebBrowserType.InternetExplorer)
                 {
-                    Subscribe("OnPhishingSite", 9005);
+                    Subscribe("OnPhishingSite", PlatformEvents.DISPID_SECCENTER_IE_PHISHINGSITE);
                 }
                 else if (GetBrowserType() == WebBrowserType.Firefox)
                 {
-                    Subscribe("OnPopupChange", 9000);
-                    Subscribe("OnPhishingChange", 9001);
-                    Subscribe("OnPrivateChange", 9002);
+                    Subscribe("OnPopupChange", PlatformEvents.DISPID_SECCENTER_FF_POPUPCHANGE);
+                    Subscribe("OnPhishingChange", PlatformEvents.DISPID_SECCENTER_FF_PHISHINGCHANGE);
+                    Subscribe("OnPrivateChange", PlatformEvents.DISPID_SECCENTER_FF_INPRIVATECHANGE);
                 }
             }
             catch (Exception)
