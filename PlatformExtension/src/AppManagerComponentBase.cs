@@ -16,7 +16,7 @@ namespace PlatformExtension
         /// </summary>
         public static void CreateManagedObjects(ScriptObject nativeObj)
         {
-            AppManagerComponentBase.appSdk = new Microsoft.Msn.ApplicationMgrExtension.ApplicationSdk(nativeObj);
+            AppManagerComponentBase.appSdk = new ApplicationSdk(nativeObj);
         }
     }
 }

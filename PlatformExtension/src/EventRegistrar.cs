@@ -108,11 +108,7 @@ namespace PlatformExtension
         {
             object[] args = new object[] { nodeType, nameSpace, eventId };
             // Returns a native object that is wrapped in a managed Broadcaster.
-            ScriptObject eventRegistrar = (ScriptObject)this.nativeLocalEventManager.Invoke("Notify_Broadcaster", args);
-            Broadcaster broadcaster = new Broadcaster(eventRegistrar);
-            // Clears only the local variable; the Broadcaster keeps its own reference.
-            eventRegistrar = null;
-            return broadcaster;
+            return new Broadcaster((ScriptObject)this.nativeLocalEventManager.Invoke("Notify_Broadcaster", args));
         }
         
         /// <summary>

@@ -266,8 +266,6 @@ namespace PlatformExtension
             if (server != null)
             {
                 server.Invoke("MoveWindow", x, y, width, height);
-                // Clears only the local variable and has no effect outside this method.
-                server = null;
             }
         }
 
@@ -401,8 +399,6 @@ namespace PlatformExtension
                 nativeFlyoutObj = (ScriptObject)bridge.Invoke(nativeFunctionName, 
                     FlyoutXap, flyoutData, globalId, initial.X, initial.Y, initial.X + initial.Width, initial.Y + initial.Height, (int)style, (int)extStyle, sessionId,
                     maxSize.Width, maxSize.Height);
-
-                bridge = null;
             }
         }
 

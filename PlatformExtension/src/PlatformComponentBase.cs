@@ -155,14 +155,13 @@ namespace PlatformExtension
             if (xmlData != null)
             {
                 XNamespace appNameSpace = "clr-namespace:PlatformExtension;assembly=PlatformExtension";
-                XNamespace keyNameSpace = "http://schemas.microsoft.com/winfx/2006/xaml";
                 XElement appResources = xmlData.Element(appNameSpace + "PlatformComponentBase.Resources");
                 if (appResources != null)
                 {
                     foreach (XElement xame in appResources.Elements())
                     {
-                        string key = (string)xame.Attribute(keyNameSpace + "Key");
-                        if ((key != null))
+                        string key = (string)xame.Attribute(XNameNamespace + "Key");
+                        if (key != null)
                         {
                             resourceKeyList.Add(key);
                         }
@@ -251,7 +250,7 @@ namespace PlatformExtension
                     {
                         // A single retry after a pause of 50 to 69 ms; a second null result fails
                         // the whole load.
-                        System.Threading.Thread.Sleep((new Random()).Next(50, 70));
+                        System.Threading.Thread.Sleep(new Random().Next(50, 70));
                         sri = Application.GetResourceStream(xapSri, new Uri(source.Value, UriKind.Relative));
                     }
                     if (sri == null)
@@ -268,9 +267,7 @@ namespace PlatformExtension
                     {
                         // Check if the asmbly version is same with version in CM                        
                         AssemblyName asmName = new AssemblyName(assembly.FullName);
-                        bool isVersionTrue = asmName.Version == clientData.Version;
-
-                        if (isVersionTrue)
+                        if (asmName.Version == clientData.Version)
                         {
                             asmly = assembly;
                         }

@@ -528,7 +528,6 @@ namespace PlatformExtension
             bool b;
             if ((mode == FileMode.Truncate) || (mode == FileMode.Open) || (mode == FileMode.Append))
             {
-                b = false;
                 b = (bool)datastoreManager.Invoke(FilExists, path);
 
                 if (!b)
@@ -692,8 +691,7 @@ namespace PlatformExtension
                 throw new System.ArgumentNullException();
             }
 
-            PlatformStorageFileStream sfs = OpenFile(path, mode, access, FileShare.ReadWrite);
-            return sfs;
+            return OpenFile(path, mode, access, FileShare.ReadWrite);
         }
 
         /// <summary>
@@ -709,8 +707,7 @@ namespace PlatformExtension
                 throw new System.ArgumentNullException();
             }
 
-            PlatformStorageFileStream sfs = OpenFile(path, mode, FileAccess.ReadWrite, FileShare.ReadWrite);
-            return sfs;
+            return OpenFile(path, mode, FileAccess.ReadWrite, FileShare.ReadWrite);
         }
 
         #endregion

@@ -308,8 +308,7 @@ namespace PlatformExtension
                 int minorVersion;
                 if (WebBrowser.TryParseVersionString(version, out majorVersion, out minorVersion))
                 {
-                    WebBrowserType browserType = GetBrowserType();
-                    switch (browserType)
+                    switch (GetBrowserType())
                     {
                         case WebBrowserType.InternetExplorer:
                             if (majorVersion >= 8)
@@ -338,9 +337,6 @@ namespace PlatformExtension
         [Conditional("DEBUG")]
         public void TracePrivateBrowsingTime()
         {
-
-            EtwTracer tracer = new EtwTracer();
-
             string timetrace;
             DateTime timeresult;
 
@@ -537,7 +533,7 @@ namespace PlatformExtension
             // Headers are passed as a flat array and must contain at least one pair, so the length
             // must be even and greater than zero. For example, 4 entries form two name/value
             // pairs, while 3 entries are rejected.
-            if ((headers.Length <= 0 || headers.Length % 2 != 0))
+            if (headers.Length <= 0 || headers.Length % 2 != 0)
             {
                 throw new ArgumentException("zero length or invalid length", "headers");
             }
@@ -908,8 +904,7 @@ namespace PlatformExtension
         /// </summary>
         public void InitializeSecurityCenter()
         {
-            var type = GetBrowserType();
-            switch (type)
+            switch (GetBrowserType())
             {
                 case WebBrowserType.InternetExplorer:
                     secCenterRemoteObj = new ManagedRemoteObject();
