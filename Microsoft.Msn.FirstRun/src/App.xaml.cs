@@ -533,13 +533,11 @@ namespace Microsoft.Msn.FirstRun
         {
             Tracing.Instance.LogTrace( "TraceInfo", AppName, "Downloading Distrib Config Xml" );
 
-            DownloadRequest req = null;
             try
             {
                 // A malformed URL will never succeed, so it is treated as done rather than
                 // retried.
-                req = new DownloadRequest( new Uri( distribConfigUrl ), DownloadType.WebKnownCA, new DownloadResponseProcessingDelegate( DistribConfigXmlDownloadComplete ) );
-                DownloadManager.Instance.DownloadContentOnDemand( req );
+                DownloadManager.Instance.DownloadContentOnDemand( new DownloadRequest( new Uri( distribConfigUrl ), DownloadType.WebKnownCA, new DownloadResponseProcessingDelegate( DistribConfigXmlDownloadComplete ) ) );
             }
             catch ( UriFormatException )
             {
@@ -551,11 +549,9 @@ namespace Microsoft.Msn.FirstRun
         {
             Tracing.Instance.LogTrace( "TraceInfo", AppName, "Downloading Instance Config Xml" );
 
-            DownloadRequest req = null;
             try
             {
-                req = new DownloadRequest( new Uri( instanceConfigUrl ), DownloadType.WebKnownCA, new DownloadResponseProcessingDelegate( InstanceConfigXmlDownloadComplete ) );
-                DownloadManager.Instance.DownloadContentOnDemand( req );
+                DownloadManager.Instance.DownloadContentOnDemand( new DownloadRequest( new Uri( instanceConfigUrl ), DownloadType.WebKnownCA, new DownloadResponseProcessingDelegate( InstanceConfigXmlDownloadComplete ) ) );
             }
             catch ( UriFormatException )
             {
@@ -610,7 +606,6 @@ namespace Microsoft.Msn.FirstRun
             if ( request != null )
             {
                 request.Dispose( );
-                request = null;
             }
 
             // Both callbacks run this check, so the reload fires from whichever list finishes
@@ -661,7 +656,6 @@ namespace Microsoft.Msn.FirstRun
             if ( request != null )
             {
                 request.Dispose( );
-                request = null;
             }
 
             if ( instanceConfigComplete && distribConfigComplete )

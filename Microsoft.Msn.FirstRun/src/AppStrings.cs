@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
-using System.Linq;
 
 namespace Microsoft.Msn.FirstRun
 {
     public class AppStrings
     {
-        #region Public Fields
+        #region Constants
 
         private const string AppStringBase = "appStrings/appstrings_";
         private const string IdAttribute = "Id";
@@ -83,10 +82,7 @@ namespace Microsoft.Msn.FirstRun
                 XDocument xmlDoc = XDocument.Parse( appStrings );
                 XNamespace ns = "http://schemas.microsoft.com/wix/2006/localization";
 
-                var StringElements = from c in xmlDoc.Descendants( ns + StringElement )
-                                     select c;
-
-                foreach ( XElement element in StringElements )
+                foreach ( XElement element in xmlDoc.Descendants( ns + StringElement ) )
                 {
                     stringTable[ element.Attribute( IdAttribute ).Value ] = element.Value;
                 }
