@@ -104,18 +104,18 @@ namespace PlatformExtension
                 // read, loaded and merged at a time across threads.
                 using (var storageFile = new PlatformStorageFile(PlatformApplicationBase.Platform))
                 {
-                    using (Stream xamlSTream = storageFile.OpenReadOnlyStream(installedRelativePath))
+                    using (Stream xapStream = storageFile.OpenReadOnlyStream(installedRelativePath))
                     {
                         // A missing package file surfaces here as a null stream, which is turned
                         // into a load exception rather than a null reference later on.
-                        if (xamlSTream == null)
+                        if (xapStream == null)
                         {
                             throw new PlatformComponentLoadException("Failed to load component - Xap stream is null for " + installedRelativePath);
                         }
 
                         // The content type is passed as null; the package is only used as a source
                         // for GetResourceStream lookups.
-                        StreamResourceInfo xapSri = new StreamResourceInfo(xamlSTream, null);
+                        StreamResourceInfo xapSri = new StreamResourceInfo(xapStream, null);
                         XElement deploymentNode = GetDeploymentNode(xapSri);
 
                         // Reflect out app assembly object
@@ -158,9 +158,9 @@ namespace PlatformExtension
                 XElement appResources = xmlData.Element(appNameSpace + "PlatformComponentBase.Resources");
                 if (appResources != null)
                 {
-                    foreach (XElement xame in appResources.Elements())
+                    foreach (XElement resource in appResources.Elements())
                     {
-                        string key = (string)xame.Attribute(XNameNamespace + "Key");
+                        string key = (string)resource.Attribute(XNameNamespace + "Key");
                         if (key != null)
                         {
                             resourceKeyList.Add(key);
@@ -206,7 +206,7 @@ namespace PlatformExtension
         {
             // Stays null until the entry point assembly is loaded and its version has been
             // checked.
-            Assembly asmly = null;
+            Assembly entryPointAssembly = null;
 
             // Load assemblies until we find the entry point assembly, we need the
             // entry point info from the manifest.
@@ -269,7 +269,7 @@ namespace PlatformExtension
                         AssemblyName asmName = new AssemblyName(assembly.FullName);
                         if (asmName.Version == clientData.Version)
                         {
-                            asmly = assembly;
+                            entryPointAssembly = assembly;
                         }
                         else
                         {
@@ -281,12 +281,12 @@ namespace PlatformExtension
 
             // Reached when no part carries the entry point name, or when that part lacks a name or
             // source.
-            if (asmly == null)
+            if (entryPointAssembly == null)
             {
                 throw new PlatformComponentLoadException("No entry point assembly loaded from " + clientData.XAP);
             }
 
-            return asmly;
+            return entryPointAssembly;
         }
 
         /// <summary>

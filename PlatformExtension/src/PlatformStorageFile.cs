@@ -409,11 +409,11 @@ namespace PlatformExtension
             string[] names = new string[1024];
             datastoreManager.Invoke(GetDirNames, rootPath + ".", names);
 
-            int aux = 0;
-            for (; aux < names.Length && names[aux] != null; aux++) ;
+            int count = 0;
+            for (; count < names.Length && names[count] != null; count++) ;
 
-            string[] result = new string[aux];
-            for (int i = 0; i < aux; i++)
+            string[] result = new string[count];
+            for (int i = 0; i < count; i++)
             {
                 result[i] = names[i];
             }
@@ -437,11 +437,11 @@ namespace PlatformExtension
             string[] names = new string[1024];
             datastoreManager.Invoke(GetDirNames, CombineWithRoot(pattern), names);
 
-            int aux = 0;
-            for (; aux < names.Length && names[aux] != null; aux++) ;
+            int count = 0;
+            for (; count < names.Length && names[count] != null; count++) ;
 
-            string[] result = new string[aux];
-            for (int i = 0; i < aux; i++)
+            string[] result = new string[count];
+            for (int i = 0; i < count; i++)
             {
                 result[i] = names[i];
             }
@@ -458,11 +458,11 @@ namespace PlatformExtension
             string[] names = new string[1024];
             datastoreManager.Invoke(GetFilNames, rootPath + "*", names);
 
-            int aux = 0;
-            for (; aux < names.Length && names[aux] != null; aux++) ;
+            int count = 0;
+            for (; count < names.Length && names[count] != null; count++) ;
 
-            string[] result = new string[aux];
-            for (int i = 0; i < aux; i++)
+            string[] result = new string[count];
+            for (int i = 0; i < count; i++)
             {
                 result[i] = names[i];
             }
@@ -486,11 +486,11 @@ namespace PlatformExtension
             string[] names = new string[1024];
             datastoreManager.Invoke(GetFilNames, CombineWithRoot(pattern), names);
 
-            int aux = 0;
-            for (; aux < names.Length && names[aux] != null; aux++) ;
+            int count = 0;
+            for (; count < names.Length && names[count] != null; count++) ;
 
-            string[] result = new string[aux];
-            for (int i = 0; i < aux; i++)
+            string[] result = new string[count];
+            for (int i = 0; i < count; i++)
             {
                 result[i] = names[i];
             }
