@@ -486,7 +486,7 @@ namespace PlatformExtension
             {
                 if (majorVersion == 6)
                 {
-                    ((Application)PlatformApplicationBase.Current).RootVisual.Dispatcher.BeginInvoke(delegate { phishingFilterChanged(SecurityStatus.DoesNotExist); });
+                    PlatformApplicationBase.Current.RootVisual.Dispatcher.BeginInvoke(delegate { phishingFilterChanged(SecurityStatus.DoesNotExist); });
                 }
                 else
                 {
