@@ -15,8 +15,8 @@ namespace Microsoft.Msn.FirstRun
             InitializeComponent( );
 
             // The logo is chosen by locale. For example, locale "en-us" loads "images/en-us.png".
-            string webKnownPath = "images/" + App.Locale + ".png";
-            welcomeLogo.Source = App.ResourceMgr.GetImageFile( webKnownPath );
+            string logoPath = "images/" + App.Locale + ".png";
+            welcomeLogo.Source = App.ResourceMgr.GetImageFile( logoPath );
 
             // Load last wordings telling how to bring up toolbar
             TipMsg.Text = AppStrings.Instance.GetString( "TipMsg" );

@@ -46,16 +46,16 @@ namespace PlatformExtension
         {
             get 
             {
-                double screenWidth = 0;
+                double screenX = 0;
                 ScriptObject server = PlatformApplicationBase.NativeApp;
                 if (server != null)
                 { 
                     // Native numbers come back through the bridge as double, so they are unboxed
                     // as double before converting to int.
-                    screenWidth = (double)server.Invoke("GetScreenX");
+                    screenX = (double)server.Invoke("GetScreenX");
                 }
                 // The cast truncates toward zero; without a native app the result is 0.
-                return (int)screenWidth;            
+                return (int)screenX;            
             }
         }
 
@@ -66,15 +66,15 @@ namespace PlatformExtension
         {
             get 
             {
-                double screenHeight = 0;
+                double screenY = 0;
                 ScriptObject server = PlatformApplicationBase.NativeApp;
                 if (server != null)
                 {
                     // Like GetScreenX, this unboxes as double and returns 0 when there is no
                     // native app.
-                    screenHeight = (double)server.Invoke("GetScreenY");
+                    screenY = (double)server.Invoke("GetScreenY");
                 }
-                return (int)screenHeight;
+                return (int)screenY;
             }
         }
 
